@@ -176,7 +176,7 @@ namespace Telbetec.PostponeEuroTransition
         {
             // Check row structure:
             String[] tableHeader = ecr.GetHeader(euroTableName);
-            if (tableHeader.Length != 1 && tableHeader[0] != "DATE") {
+            if (tableHeader.Length != 1 || tableHeader[0] != "DATE") {
                 return false;
             }
 

@@ -53,6 +53,7 @@ namespace Telbetec.PostponeEuroTransition
         [InlineData("--type", "E100")]
         [InlineData("--protocol", "1.0")]
         [InlineData("--protocol", "1.2")]
+        [InlineData("--header", "TIME")]
         public void RefusedDeviceGetsNothingWritten(String option, String value)
         {
             using (StandIn ecr = new StandIn("--date", "251231", option, value)) {
