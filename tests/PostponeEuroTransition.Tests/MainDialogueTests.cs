@@ -58,8 +58,9 @@ namespace Telbetec.PostponeEuroTransition
         {
             using (StandIn ecr = new StandIn("--date", "251231", option, value)) {
                 Assert.Equal(Properties.Resources.error, StandIn.ClickPostpone());
-                Assert.DoesNotContain("SETHEAD", ecr.Commands);
-                Assert.DoesNotContain("SETREC", ecr.Commands);
+                String[] commands = ecr.Commands;
+                Assert.DoesNotContain("SETHEAD", commands);
+                Assert.DoesNotContain("SETREC", commands);
                 Assert.Equal(new[] { "251231" }, ecr.Record());
             }
         }
