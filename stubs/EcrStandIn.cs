@@ -12,7 +12,8 @@ namespace Telbetec.PostponeEuroTransition.Stubs
 {
     /// <summary>
     /// Usage: EcrStandIn.exe [--port /dev/ttyUSB-ECR] [--type E50TE] [--country HU]
-    /// [--protocol 1.1] [--date 251231] [--header DATE[,COLUMN...]] [--fail COMMAND=CODE ...].
+    /// [--protocol 1.1] [--date 251231] [--header DATE[,COLUMN...]] [--fail COMMAND=CODE ...]
+    /// [--silent COMMAND].
     /// Prints each request and reply; Enter, the end of its input or Ctrl+C stops it.
     /// </summary>
     internal static class EcrStandIn
@@ -95,12 +96,16 @@ namespace Telbetec.PostponeEuroTransition.Stubs
                         continue;
                     }
                     String[] request = line.ToString().Split('\t');
-                    String reply = request[0] + "\tRSP\t" + Execute(request);
                     Console.WriteLine("> " + line);
+                    line.Clear();
+                    // The command named by --silent gets no reply, as from a device that does not answer.
+                    if (options.TryGetValue("--silent", out String silent) && silent == request[0]) {
+                        continue;
+                    }
+                    String reply = request[0] + "\tRSP\t" + Execute(request);
                     Console.WriteLine("< " + reply);
                     Byte[] bytes = Encoding.ASCII.GetBytes(reply + "\n");
                     write(master, bytes, (IntPtr)bytes.Length);
-                    line.Clear();
                 }
             }
         }

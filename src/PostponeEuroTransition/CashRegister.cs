@@ -91,12 +91,16 @@ namespace Telbetec.PostponeEuroTransition
             //send
             port.Write(commandLine);
             // Waits briefly after writing before ReadLine. A missing reply makes ReadLine throw
-            // TimeoutException after 2500 ms.
+            // TimeoutException after 2500 ms, which is reported as the time-out below.
             Thread.Sleep(50);
 
             //receive
             port.ReadTimeout = 2500;
-            commandLine = port.ReadLine();
+            try {
+                commandLine = port.ReadLine();
+            } catch (TimeoutException) {
+                commandLine = null;
+            }
 
             //interpret
             if (String.IsNullOrEmpty(commandLine)) {

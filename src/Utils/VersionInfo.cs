@@ -182,9 +182,6 @@ namespace Telbetec.Utils
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         public String ToString(String levelSeparator)
         {
-            if (Parent == null) {
-                return FullStr;
-            }
             return ToString(-1, levelSeparator);
         }
 

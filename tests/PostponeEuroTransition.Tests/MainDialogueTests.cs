@@ -75,6 +75,15 @@ namespace Telbetec.PostponeEuroTransition
         }
 
         [Fact]
+        public void UnansweredCommandIsATimeOut()
+        {
+            using (new StandIn("--silent", "GETDEVINFO"))
+            using (CashRegister ecr = new CashRegister(StandIn.Port)) {
+                Assert.Equal(Properties.Resources.timeOut, Assert.Throws<CommunicationException>(() => ecr.GetDeviceInfo()).Message);
+            }
+        }
+
+        [Fact]
         public void ConnectIsSentOnceMoreOnItsRetryCode()
         {
             using (StandIn ecr = new StandIn("--fail", "CONNECT=0x8007000A")) {

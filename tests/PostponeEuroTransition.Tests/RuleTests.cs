@@ -31,6 +31,7 @@ namespace Telbetec.PostponeEuroTransition
             Assert.False(new VersionInfo("1.01") == new VersionInfo("1.1"));
             Assert.False((VersionInfo)null > null);
             Assert.Throws<ArgumentNullException>(() => deep > null);
+            Assert.Equal("1-1b", new VersionInfo("1.1B", true).ToString("-"));
         }
     }
 }
