@@ -12,7 +12,7 @@ namespace Telbetec.PostponeEuroTransition
         /// Port names are compared case-sensitively on Unix and macOS and case-insensitively
         /// elsewhere.
         /// </summary>
-        private static readonly StringComparison portComparison = IsLinux() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+        private static readonly StringComparison portComparison = IsUnix() ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
         /// <summary>
         /// Protocols from 1.1 to 1.1.4 inclusive are accepted. Because deeper versions compare
         /// greater, "1.1.5" is rejected while "1.1.0" and "1.1.4" pass.
@@ -87,7 +87,7 @@ namespace Telbetec.PostponeEuroTransition
             return array.Length == 0;
         }
 
-        private static Boolean IsLinux()
+        private static Boolean IsUnix()
         {
             PlatformID pid = Environment.OSVersion.Platform;
             return pid == PlatformID.Unix || pid == PlatformID.MacOSX;
