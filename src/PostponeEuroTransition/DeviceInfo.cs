@@ -41,7 +41,7 @@ namespace Telbetec.PostponeEuroTransition
         public String SoftwareVersion { get; private set; }
 
         /// <summary>
-        /// Gets the version number of the utilized ECR protocol. (numeric, dot separated，version-format)
+        /// Gets the version number of the utilized ECR protocol. (numeric, dot separated, version-format)
         /// </summary>
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
         public String ProtocolVersion { get; private set; }
